@@ -3,6 +3,17 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
+/// <summary>
+/// One queued drone command: its cost is paid before Execute runs as a coroutine, which ends with
+/// the drone's FinishAction or FailAction.
+/// </summary>
+public interface Action
+{
+	int cost { get; }
+
+	IEnumerator Execute(DroneController dc);
+}
+
 public class Move: Action
 {
 	public float distance;

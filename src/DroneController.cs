@@ -1,6 +1,29 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+// Tool is the index into DroneController.toolPrefabs.
+public enum Tool
+{
+	Grabbers,
+	Wires,
+	Hammer,
+	FusionReactor,
+	Refueler
+}
+
+public enum CPUClass
+{
+	Basic,
+	Advanced
+}
+
+public enum CameraClass
+{
+	Single,
+	BlackWhite,
+	Color
+}
+
 public class DroneController: MonoBehaviour
 {
 	[Header("Creation")]
