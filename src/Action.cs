@@ -386,6 +386,7 @@ public class Render: Action
 			mainCam.enabled = false;
 		}
 		var shading = dc.GetComponentInChildren<DroneCameraShading>();
+		shading.singleShotOnly = dc.stutteredRender;
 		shading.render = true;
 		// The action finishes at once; the camera switch-back below runs on its own afterwards.
 		dc.FinishAction();

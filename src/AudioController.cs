@@ -9,6 +9,7 @@ public class AudioController: MonoBehaviour
 
 	public void Awake()
 	{
+		World.currentWorldChanged += OnWorldChange;
 	}
 
 	public void Update()

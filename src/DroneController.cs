@@ -204,6 +204,7 @@ public class DroneController: MonoBehaviour
 		instance.transform.localPosition = Vector3.zero;
 
 		AC.instance.joules -= cost;
+		Game.instance.drones.Add(drone);
 
 		return drone;
 	}
