@@ -132,8 +132,7 @@ public class Pickup: Action
 	public IEnumerator Execute(DroneController dc)
 	{
 		Vector3 targetPos = dc.transform.position + dc.transform.rotation * Vector3.forward;
-		// The tile ahead is indexed without an IsValid check, unlike Inspect.
-		Interactible target = dc.world.interactableMap[dc.world.GetIndex(targetPos)];
+		Interactible target = dc.world.IsValid(targetPos) ? dc.world.interactableMap[dc.world.GetIndex(targetPos)] : null;
 		if (target == null)
 		{
 			dc.FailAction(this, "No matter to pickup.");
@@ -153,7 +152,8 @@ public class Pickup: Action
 		}
 
 		OutputController.instance.Log("now holding " + target.name, OutputController.MessageType.Output);
-		// The holding setter reparents the object onto the drone.
+		// The holding setter reparents the object onto the drone and puts any held one on this tile.
+		dc.world.interactableMap[dc.world.GetIndex(targetPos)] = dc.holding;
 		dc.holding = target;
 		dc.FinishAction();
 	}
@@ -168,7 +168,13 @@ public class Drop: Action
 		Vector3 targetPos = dc.transform.position + dc.transform.rotation * Vector3.forward;
 		var world = dc.world;
 		int index = world.GetIndex(targetPos);
-		if ((world.blocked[index] & World.BlockMask.CannotDrop) != 0)
+		if (dc.holding == null)
+		{
+			dc.FailAction(this, "No matter held.");
+			yield break;
+		}
+
+		if (!world.IsValid(targetPos) || world.interactableMap[index] != null || (world.blocked[index] & World.BlockMask.CannotDrop) != 0)
 		{
 			dc.FailAction(this, "Cannot drop matter here.");
 			yield break;
@@ -195,9 +201,9 @@ public class Process: Action
 		}
 
 		Interactible target = dc.holding;
-		// The full-battery check applies only when the held matter carries energy, so empty matter
-		// can still be consumed.
-		if (dc.joules > dc.jouleCapacity && target.joules > 0)
+		// The full-battery check adds back the cost already paid, and applies only when the held
+		// matter carries energy, so empty matter can still be consumed.
+		if (dc.joules + this.cost >= dc.jouleCapacity && target.joules > 0)
 		{
 			dc.FailAction(this, "Battery bank cannot hold more energy.");
 			yield break;
@@ -443,7 +449,7 @@ public class Drain: Action
 	public IEnumerator Execute(DroneController dc)
 	{
 		Vector3 targetPos = dc.transform.position + dc.transform.rotation * Vector3.forward;
-		Interactible target = dc.world.interactableMap[dc.world.GetIndex(targetPos)];
+		Interactible target = dc.world.IsValid(targetPos) ? dc.world.interactableMap[dc.world.GetIndex(targetPos)] : null;
 		if (target == null)
 		{
 			dc.FailAction(this, "No matter in range.");
@@ -487,7 +493,7 @@ public class Crush: Action
 	public IEnumerator Execute(DroneController dc)
 	{
 		Vector3 targetPos = dc.transform.position + dc.transform.rotation * Vector3.forward;
-		Interactible target = dc.world.interactableMap[dc.world.GetIndex(targetPos)];
+		Interactible target = dc.world.IsValid(targetPos) ? dc.world.interactableMap[dc.world.GetIndex(targetPos)] : null;
 		if (target == null)
 		{
 			dc.FailAction(this, "No matter in range.");
@@ -531,7 +537,7 @@ public class Refuel: Action
 	public IEnumerator Execute(DroneController dc)
 	{
 		Vector3 targetPos = dc.transform.position + dc.transform.rotation * Vector3.forward;
-		int targetTile = dc.world.GetIndex(targetPos);
+		int targetTile = dc.world.IsValid(targetPos) ? dc.world.GetIndex(targetPos) : -1;
 		// Looks for a drone standing on the tile ahead in the same world.
 		DroneController target = Game.instance.drones.FirstOrDefault(d => d.worldIndex == dc.worldIndex && d.world.GetIndex(d.transform.position) == targetTile);
 

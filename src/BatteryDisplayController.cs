@@ -9,6 +9,10 @@ public class BatteryDisplayController: MonoBehaviour
 	void Update()
 	{
 		var dc = DroneController.active;
+		if (dc == null)
+		{
+			return;
+		}
 		var j = dc.joules;
 		this.text.text = j + "kJ";
 		// Fill is the share of capacity; a capacity of zero divides to infinity or NaN.

@@ -48,6 +48,8 @@ public class DroneController: MonoBehaviour
 
 	private static DroneController _active = null;
 
+	private Coroutine running;
+
 	public bool canStopActions
 	{
 		get { return this.cpu == CPUClass.Advanced; }
@@ -233,7 +235,7 @@ public class DroneController: MonoBehaviour
 			}
 			// Cost is paid before the action runs; FailAction refunds it.
 			this.joules -= action.cost;
-			StartCoroutine(action.Execute(this));
+			this.running = StartCoroutine(action.Execute(this));
 		}
 	}
 
@@ -246,8 +248,11 @@ public class DroneController: MonoBehaviour
 		}
 
 		this.actionQueue.Clear();
-		// Running coroutines are not stopped; clearing isDoing lets a new action start beside
-		// them.
+		// Only a busy action is stopped, so a finished Render still hands the view back.
+		if (this.isDoing)
+		{
+			StopCoroutine(this.running);
+		}
 		this.FinishAction();
 	}
 

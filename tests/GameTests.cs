@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,11 +34,13 @@ public class GameTests
 		{
 			d.Enqueue(a);
 		}
+		// Bounded, so an action that dies without finishing fails the test instead of hanging it.
+		int frames = 0;
 		do
 		{
 			Engine.RunFrame();
 		}
-		while (d.isDoing || d.actionQueue.Count > 0);
+		while ((d.isDoing || d.actionQueue.Count > 0) && ++frames < 2000);
 	}
 
 	private static void Frames(float seconds)
@@ -132,8 +135,11 @@ public class GameTests
 		Engine.RunFrame();
 		advanced.StopAction();
 		basic.StopAction();
+		Vector3 stoppedAt = advanced.transform.position;
 		Assert.Empty(advanced.actionQueue);
 		Assert.False(advanced.isDoing);
+		Frames(1f);
+		Assert.Equal(stoppedAt, advanced.transform.position);
 		Assert.Single(basic.actionQueue);
 		AssertError("This drone cannot interrupt its actions.");
 	}
@@ -181,7 +187,22 @@ public class GameTests
 		Run(d, new Turn(90f, true), new Drop());
 		Assert.Null(d.holding);
 		Assert.Same(battery, forge.interactableMap[1]);
+		Assert.Null(forge.interactableMap[5]);
 		Assert.Equal("(1.00, 0.00, 0.00)", battery.transform.position.ToString());
+	}
+
+	[Theory]
+	[InlineData(4f, 0f)]
+	[InlineData(1f, 0f)]
+	[InlineData(0f, 4f)]
+	public void DropRefusesAPitAnOccupiedTileOrTheWorldsEdge(float x, float z)
+	{
+		var d = Drone();
+		Run(d, new Pickup());
+		d.transform.position = new Vector3(x, 0f, z);
+		Run(d, new Drop());
+		AssertError("Cannot drop matter here.");
+		Assert.NotNull(d.holding);
 	}
 
 	[Fact]
@@ -196,8 +217,12 @@ public class GameTests
 	[Fact]
 	public void ProcessAndDrainStopAtCapacity()
 	{
-		var grabbers = Drone(capacity: 60, fill: 55);
+		var grabbers = Drone(capacity: 59);
 		Run(grabbers, new Pickup(), new Process());
+		AssertError("Battery bank cannot hold more energy.");
+		Assert.NotNull(grabbers.holding);
+		grabbers.jouleCapacity = 60;
+		Run(grabbers, new Process());
 		Assert.Equal(60, grabbers.joules);
 
 		var wires = Drone(Tool.Wires, 1f);
@@ -337,6 +362,12 @@ public class GameTests
 		var target = Drone(x: 3f, z: 1f);
 		Run(d, new Refuel(20));
 		Assert.Equal((40, 80), (d.joules, target.joules));
+		// Facing out of the world's east edge, the next row's first tile is not ahead.
+		d.transform.position = new Vector3(4f, 0f, 0f);
+		target.transform.position = new Vector3(0f, 0f, 1f);
+		Run(d, new Turn(90f, true), new Refuel(20));
+		AssertError("No drone in range.");
+		Assert.Equal((39, 80), (d.joules, target.joules));
 	}
 
 	// Each refusal logs its error and refunds the full cost.
@@ -344,13 +375,16 @@ public class GameTests
 	[InlineData("Pickup", Tool.Grabbers, 3f, 0f, "No matter to pickup.")]
 	[InlineData("Pickup", Tool.Hammer, 0f, 0f, "Unable to pickup any matter.")]
 	[InlineData("Pickup", Tool.Grabbers, 1f, 0f, "Cannot detach these baryons from current bonds.")]
-	[InlineData("Drop", Tool.Grabbers, 4f, 0f, "Cannot drop matter here.")]
+	[InlineData("Pickup", Tool.Grabbers, 0f, 4f, "No matter to pickup.")]
+	[InlineData("Drop", Tool.Grabbers, 0f, 0f, "No matter held.")]
 	[InlineData("Process", Tool.Grabbers, 0f, 0f, "No matter held.")]
 	[InlineData("Inspect", Tool.Grabbers, 0f, 4f, "No matter in range.")]
 	[InlineData("Drain", Tool.Wires, 3f, 0f, "No matter in range.")]
+	[InlineData("Drain", Tool.Wires, 0f, 4f, "No matter in range.")]
 	[InlineData("Drain", Tool.Wires, 0f, 0f, "This matter does not possess electrical energy.")]
 	[InlineData("Drain", Tool.Grabbers, 1f, 0f, "A cable is required to drain electrical energy.")]
 	[InlineData("Crush", Tool.Hammer, 3f, 0f, "No matter in range.")]
+	[InlineData("Crush", Tool.Hammer, 0f, 4f, "No matter in range.")]
 	[InlineData("Crush", Tool.Hammer, 0f, 0f, "This matter cannot be destroyed")]
 	[InlineData("Crush", Tool.Grabbers, 2f, 0f, "A hammer is required to randomize matter.")]
 	[InlineData("Refuel", Tool.Grabbers, 0f, 0f, "A refueler is required to transfer energy.")]
@@ -400,6 +434,14 @@ public class GameTests
 		Drone(fill: 60);
 		Assert.Equal("60kJ", scene.batteryDisplay.text.text);
 		Assert.Equal(.6f, scene.batteryDisplay.batteryBar.anchorMax.x);
+		// With no drone selected the display keeps its last value rather than throwing.
+		TextWriter stderr = Console.Error;
+		var errors = new StringWriter();
+		Console.SetError(errors);
+		DroneController.active = null;
+		Engine.RunFrame();
+		Console.SetError(stderr);
+		Assert.Empty(errors.ToString());
 	}
 
 	[Fact]

@@ -14,16 +14,8 @@ namespace UnityEngine
 		public const float frameLength = .05f;
 
 		internal static readonly List<GameObject> objects = new List<GameObject>();
-		private static readonly List<Routine> routines = new List<Routine>();
+		private static readonly List<Coroutine> routines = new List<Coroutine>();
 		private static int frameCount;
-
-		private class Routine
-		{
-			public MonoBehaviour owner;
-			public IEnumerator body;
-			public int frame;
-			public float resumeAt;
-		}
 
 		/// <summary>
 		/// Unloads the scene and restarts the clock, as loading a new scene does.
@@ -54,7 +46,7 @@ namespace UnityEngine
 				Call(b, "Update");
 			}
 
-			foreach (Routine r in routines.ToList())
+			foreach (Coroutine r in routines.ToList())
 			{
 				// Unity stops a coroutine when its object is destroyed or deactivated.
 				if (r.owner.destroyed || !r.owner.gameObject.activeInHierarchy)
@@ -103,17 +95,23 @@ namespace UnityEngine
 			go.transform.children.ToList().ForEach(t => Awaken(t.gameObject));
 		}
 
-		internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator body)
 		{
-			var r = new Routine { owner = owner, body = body };
+			var r = new Coroutine { owner = owner, body = body };
 			if (Step(r))
 			{
 				routines.Add(r);
 			}
+			return r;
+		}
+
+		internal static void StopCoroutine(Coroutine r)
+		{
+			routines.Remove(r);
 		}
 
 		// Runs a coroutine to its next yield and notes when it may resume.
-		private static bool Step(Routine r)
+		private static bool Step(Coroutine r)
 		{
 			try
 			{
@@ -154,6 +152,14 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
+	}
+
+	public class Coroutine
+	{
+		internal MonoBehaviour owner;
+		internal IEnumerator body;
+		internal int frame;
+		internal float resumeAt;
 	}
 
 	public class WaitForSeconds

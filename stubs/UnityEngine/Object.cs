@@ -200,9 +200,14 @@ namespace UnityEngine
 		internal bool awoken;
 		internal bool started;
 
-		public void StartCoroutine(System.Collections.IEnumerator routine)
+		public Coroutine StartCoroutine(System.Collections.IEnumerator routine)
 		{
-			Engine.StartCoroutine(this, routine);
+			return Engine.StartCoroutine(this, routine);
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			Engine.StopCoroutine(routine);
 		}
 
 		internal override Component Copy(GameObject owner)
