@@ -20,11 +20,11 @@ public class ACUIController: MonoBehaviour
 
 		// Ceiling keeps the display from showing 0s while time remains; 61.2s shows as 1m 2s.
 		int secondsRem = Mathf.CeilToInt(AC.instance.secondsRemaining);
-		int minutesLeft = (int)(secondsRem / 60);
+		int minutesLeft = secondsRem / 60;
 		secondsRem %= 60;
 
 		int answerSeconds = Mathf.CeilToInt(AC.instance.secondsUntilAnswer);
-		int answerMinutes = (int)(answerSeconds / 60);
+		int answerMinutes = answerSeconds / 60;
 		answerSeconds %= 60;
 		summary.text = "Time until Last Question Answered: " + answerMinutes + "m " + answerSeconds + "s. Entropy used up in: " + minutesLeft + "m " + secondsRem + "s.";
 	}
