@@ -24,7 +24,7 @@ public class Move: Action
 	}
 
 	/// <summary>
-	/// Costs one joule per metre, rounded, so 2.5 metres costs 3 by banker's rounding of
+	/// Costs one joule per metre, rounded, so 2.5 metres costs 2 by banker's rounding of
 	/// RoundToInt.
 	/// </summary>
 	public int cost => Mathf.RoundToInt(this.distance);
